@@ -14,6 +14,17 @@ check() { # name, expected, actual
 	if [ "$2" == "$3" ]; then passed=$((passed + 1)); echo "ok: $1"
 	else failed=$((failed + 1)); printf 'FAIL: %s\n expected: %s\n got: %s\n' "$1" "$2" "$3"; fi
 }
+table() { curl -sg "$URL/SelectionHandler.ashx?TableName=$1" | tr -d '\r'; }
+
+# Show a table
+read -r customers <<'END'
+{"Columns":["CustomerID","CompanyName","ContactName","City","Region","Country"],"Rows":[["ALFKI","Alfreds Futterkiste","Maria Anders","Berlin"," ","Germany"],["ANATR","Ana Trujillo Emparedados y helados","Ana Trujillo","Mexico D.F."," ","Mexico"],["BONAP","Bon app'","Laurence Lebihan","Marseille"," ","France"],["GREAL","Great Lakes Food Market","Howard Snyder","Eugene","OR","USA"],["THEBI","The 'Big Cheese'","Liz Nixon","Portland","OR","USA"]]}
+END
+check "Customers as JSON; NULL and empty give a blank, \" gives '" "$customers" "$(table Customers)"
+check "a BLOB gives N.A." '["1","Davolio","Nancy","Sales Representative","N.A."]' "$(table Employees | grep -o '\["1"[^]]*]')"
+check "a name holding ] is refused" "Error in getTableData: invalid table name" "$(table 'a]b')"
+check "an unknown table gives SQLite's error" "Error in getTableData: SQLite error
+no such table: Nowhere" "$(table Nowhere)"
 
 echo "$passed passed, $failed failed"
 [ $failed == 0 ]
