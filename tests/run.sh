@@ -15,6 +15,13 @@ check() { # name, expected, actual
 	else failed=$((failed + 1)); printf 'FAIL: %s\n expected: %s\n got: %s\n' "$1" "$2" "$3"; fi
 }
 table() { curl -sg "$URL/SelectionHandler.ashx?TableName=$1" | tr -d '\r'; }
+page() { curl -s -c "$TMP/cookies" -b "$TMP/cookies" "$URL/SaveCSV.aspx$1"; }
+export_csv() { # query, TableData: clicks Export on a page opened with that query
+	local state=$(page "$1" | grep -o 'id="__VIEWSTATE" value="[^"]*' | cut -d'"' -f4)
+	curl -s -D "$TMP/headers" -c "$TMP/cookies" -b "$TMP/cookies" "$URL/SaveCSV.aspx$1" \
+		--data-urlencode "__VIEWSTATE=$state" -d __EVENTTARGET=lnkExport --data-urlencode "TableData=$2" | tr -d '\r'
+}
+header() { grep -i "^$1:" "$TMP/headers" | tr -d '\r'; }
 
 # Show a table
 read -r customers <<'END'
@@ -25,6 +32,17 @@ check "a BLOB gives N.A." '["1","Davolio","Nancy","Sales Representative","N.A."]
 check "a name holding ] is refused" "Error in getTableData: invalid table name" "$(table 'a]b')"
 check "an unknown table gives SQLite's error" "Error in getTableData: SQLite error
 no such table: Nowhere" "$(table Nowhere)"
+# Export a table as CSV
+check "page shows the Export link" 'onclick="window.top.DownloadTable();"' "$(page ?FileName=Customers.csv | grep -o 'onclick="[^"]*"' | head -1)"
+check "Export answers the CSV" 'A,B
+1,2
+3,4
+Content-Type: text/csv
+Content-Disposition: attachment; filename=Customers.csv' "$(export_csv ?FileName=Customers.csv '{"Columns":[{"ColumnNames":"A,B"}],"Rows":[{"row":"1,2"},{"row":"3,4"}]}'
+	header Content-Type; header Content-Disposition)"
+check "empty TableData answers the page again" '<a id="lnkExport" ' "$(export_csv ?FileName=Customers.csv '' | grep -o '<a id="lnkExport" ')$(header Content-Disposition)"
+export_csv '' '{"Columns":[],"Rows":[]}' > /dev/null
+check "no FileName exports CrimeData.csv" 'Content-Disposition: attachment; filename=CrimeData.csv' "$(header Content-Disposition)"
 
 echo "$passed passed, $failed failed"
 [ $failed == 0 ]
