@@ -32,6 +32,7 @@ check "a BLOB gives N.A." '["1","Davolio","Nancy","Sales Representative","N.A."]
 check "a name holding ] is refused" "Error in getTableData: invalid table name" "$(table 'a]b')"
 check "an unknown table gives SQLite's error" "Error in getTableData: SQLite error
 no such table: Nowhere" "$(table Nowhere)"
+
 # Export a table as CSV
 check "page shows the Export link" 'onclick="window.top.DownloadTable();"' "$(page ?FileName=Customers.csv | grep -o 'onclick="[^"]*"' | head -1)"
 check "Export answers the CSV" 'A,B
@@ -43,6 +44,13 @@ Content-Disposition: attachment; filename=Customers.csv' "$(export_csv ?FileName
 check "empty TableData answers the page again" '<a id="lnkExport" ' "$(export_csv ?FileName=Customers.csv '' | grep -o '<a id="lnkExport" ')$(header Content-Disposition)"
 export_csv '' '{"Columns":[],"Rows":[]}' > /dev/null
 check "no FileName exports CrimeData.csv" 'Content-Disposition: attachment; filename=CrimeData.csv' "$(header Content-Disposition)"
+
+# Viewer page: its DownloadTable fills TableData from the handler's JSON for Export
+viewer() { node -e 'const field = {}; global.document = { getElementById: () => ({ contentWindow: { document: { getElementById: () => field } } }) };
+	eval(require("fs").readFileSync(process.argv[1], "utf8").match(/<script[^>]*>([^]*?)<\/script>/)[1] + "tableData = JSON.parse(process.argv[2]); DownloadTable();");
+	console.log(field.value);' src/TableViewer/TableViewer/Default.htm "$1"; }
+check "viewer exports Customers" 'CustomerID,CompanyName,ContactName,City,Region,Country
+"ALFKI","Alfreds Futterkiste","Maria Anders","Berlin"," ","Germany"' "$(export_csv ?FileName=Customers.csv "$(viewer "$(table Customers)")" | head -2)"
 
 echo "$passed passed, $failed failed"
 [ $failed == 0 ]
