@@ -25,9 +25,11 @@ header() { grep -i "^$1:" "$TMP/headers" | tr -d '\r'; }
 
 # Show a table
 read -r customers <<'END'
-{"Columns":["CustomerID","CompanyName","ContactName","City","Region","Country"],"Rows":[["ALFKI","Alfreds Futterkiste","Maria Anders","Berlin"," ","Germany"],["ANATR","Ana Trujillo Emparedados y helados","Ana Trujillo","Mexico D.F."," ","Mexico"],["BONAP","Bon app'","Laurence Lebihan","Marseille"," ","France"],["GREAL","Great Lakes Food Market","Howard Snyder","Eugene","OR","USA"],["THEBI","The 'Big Cheese'","Liz Nixon","Portland","OR","USA"]]}
+{"Columns":["CustomerID","CompanyName","ContactName","City","Region","Country"],"Rows":[["ALFKI","Alfreds Futterkiste","Maria Anders","Berlin"," ","Germany"],["ANATR","Ana Trujillo Emparedados y helados","Ana Trujillo","Mexico D.F."," ","Mexico"],["BONAP","Bon app\u0027","Laurence Lebihan","Marseille"," ","France"],["GREAL","Great Lakes Food Market","Howard Snyder","Eugene","OR","USA"],["THEBI","The \u0027Big Cheese\u0027","Liz Nixon","Portland","OR","USA"]]}
 END
 check "Customers as JSON; NULL and empty give a blank, \" gives '" "$customers" "$(table Customers)"
+check "a line break, tab and \\ stay valid JSON" '"40 - 100 g pkgs.\r\n\t1\\2 case"' \
+	"$(table Products | node -pe 'JSON.stringify(JSON.parse(require("fs").readFileSync(0)).Rows[5][2])')"
 check "a BLOB gives N.A." '["1","Davolio","Nancy","Sales Representative","N.A."]' "$(table Employees | grep -o '\["1"[^]]*]')"
 check "a name holding ] is refused" "Error in getTableData: invalid table name" "$(table 'a]b')"
 check "an unknown table gives SQLite's error" "Error in getTableData: SQLite error

@@ -78,7 +78,7 @@ namespace TableViewer
 				StringBuilder sColumns = new StringBuilder("[");
 
 				for (int i = 0; i < _numCols; i++) {
-					sColumns.AppendFormat("\"{0}\",", attrName[i]);
+					sColumns.AppendFormat("\"{0}\",", HttpUtility.JavaScriptStringEncode(attrName[i]));
 				}
 
 				sColumns.Replace(',', ']', sColumns.Length - 1, 1);
@@ -97,7 +97,7 @@ namespace TableViewer
 							sRows.Append("\"N.A.\",");
 						}
 						else {
-							sVal = sVal.Replace("\"", "'");
+							sVal = HttpUtility.JavaScriptStringEncode(sVal.Replace("\"", "'"));
 
 							if (sVal.Length == 0)
 								sVal = " ";
