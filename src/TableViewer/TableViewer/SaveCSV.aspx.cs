@@ -23,10 +23,10 @@ namespace TableViewer
 			}
 			else {
 
-				String stableData = this.Context.Request.Form["TableData"];
-				if (String.IsNullOrEmpty(stableData))
+				String sTableData = this.Context.Request.Form["TableData"];
+				if (String.IsNullOrEmpty(sTableData))
 					return;
-				this.ExportCSV(stableData);
+				this.ExportCSV(sTableData);
 			}
 		}
 
