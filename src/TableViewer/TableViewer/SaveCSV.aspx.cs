@@ -60,9 +60,9 @@ namespace TableViewer
 				this.Context.Response.Write(Environment.NewLine);
 			}
 
-			_numCols = oTableData.Rows.Length;
+			Int32 _numRows = oTableData.Rows.Length;
 
-			for (Int32 i = 0; i < _numCols; i++) {
+			for (Int32 i = 0; i < _numRows; i++) {
 				this.Context.Response.Write(oTableData.Rows[i].row);
 				this.Context.Response.Write(Environment.NewLine);
 			}
